@@ -154,6 +154,7 @@ namespace dorderen
                 MessageBox.Show("Arquivo de configuração da senha não encontrado.", "ATENÇÃO", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 btn_ok.DialogResult = System.Windows.Forms.DialogResult.Cancel;
             }
+            textReader.Close();
             return SenhaNull;
         }//--------------lerUserSenha
 
