@@ -84,6 +84,7 @@ namespace dorderen.Comunicação
 
             aguarda_resp = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset);
             aguarda_resp.Reset();
+            ServicePointManager.ServerCertificateValidationCallback = my_RemoteCertificateValidationCallback;
             conectaEVVEREX();
             status = 0;
             lerTempo();
@@ -190,7 +191,7 @@ namespace dorderen.Comunicação
                 k = k + cls;
             }
 
-            for (j = 0; j < resposta.Length; j++)
+            for (j = 0; j < tam; j++)
             {
                 strCmd = strCmd+resposta[j].ToString();
             }
