@@ -105,12 +105,14 @@ namespace dorderen
 
         private void btn_configurar_Click(object sender, EventArgs e)
         {
-            new Configuracao(Log, this, http).ShowDialog(this);
+            using (Configuracao conf = new Configuracao(Log, this, http))
+                conf.ShowDialog(this);
         }
 
         private void btn_sobre_Click(object sender, EventArgs e)
         {
-            new CreditWin(GetType().Assembly.GetName().Version.ToString(2)).ShowDialog(this);
+            using (CreditWin creditos = new CreditWin(GetType().Assembly.GetName().Version.ToString(2)))
+                creditos.ShowDialog(this);
         }
 
         private void MainWin_FormClosed(object sender, FormClosedEventArgs e)

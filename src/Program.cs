@@ -28,15 +28,17 @@ namespace dorderen
             Application.DoEvents();
 
             MainWin mainWin = new MainWin();
-            LoginWin login = new LoginWin(mainWin.Log);
-            tela.Close();
+            using (LoginWin login = new LoginWin(mainWin.Log))
+            {
+                tela.Close();
 
-            // senha vazia entra direto; senão a janela de login pede a senha (três tentativas)
-            if (!login.lerUserSenha())
-                login.ShowDialog();
+                // senha vazia entra direto; senão a janela de login pede a senha (três tentativas)
+                if (!login.lerUserSenha())
+                    login.ShowDialog();
 
-            if (login.btn_ok.DialogResult == DialogResult.OK)
-                return mainWin;
+                if (login.btn_ok.DialogResult == DialogResult.OK)
+                    return mainWin;
+            }
             mainWin.Dispose();
             return null;
         }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -57,7 +58,7 @@ namespace dorderen.Tests
             return BitConverter.ToString(bloco).Replace("-", "");
         }
 
-        static int PortaLivre()
+        public static int PortaLivre()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
@@ -113,6 +114,7 @@ namespace dorderen.Tests
         {
             List<string> mensagens = new List<string>();
             HashSet<Form> vistas = new HashSet<Form>();
+            Exception erro = null;
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += delegate
             {
@@ -127,7 +129,19 @@ namespace dorderen.Tests
                         f.Close();
                     }
                     else
-                        f.BeginInvoke(new MethodInvoker(delegate { responde(f); })); // fora do Tick: as caixas que abrir são fechadas pelo próximo Tick
+                        // fora do Tick: as caixas que a resposta abrir são fechadas pelo próximo Tick
+                        f.BeginInvoke(new MethodInvoker(delegate
+                        {
+                            try
+                            {
+                                responde(f);
+                            }
+                            catch (Exception e)
+                            {
+                                erro = erro ?? e;
+                                f.Close();
+                            }
+                        }));
                 }
             };
             timer.Start();
@@ -139,6 +153,8 @@ namespace dorderen.Tests
             {
                 timer.Dispose();
             }
+            if (erro != null)
+                ExceptionDispatchInfo.Capture(erro).Throw();
             return mensagens;
         }
 
