@@ -74,8 +74,11 @@ namespace dorderen.Tests
             return r;
         }
 
-        public void Portal()
+        // sem a amostra de comandos, o site só responde que não há comandos
+        public void Portal(bool amostra = true)
         {
+            if (!amostra)
+                File.WriteAllText(ArquivoComandos, "<comandos />");
             paradas.Add(new PortalSite(PortaHttp, "12345plugin", ArquivoComandos).Para);
         }
 

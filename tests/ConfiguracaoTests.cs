@@ -41,6 +41,7 @@ namespace dorderen.Tests
                 ReceptorEvverex antigo = a.Receptor();
                 int novaPorta = Ambiente.PortaLivre();
                 a.Receptor(porta: novaPorta);
+                a.Portal(amostra: false);
                 MainWin mw = a.Inicia();
                 Assert.True(a.EsperaMensagem("Evverex On-line"));
                 antigo.Para();

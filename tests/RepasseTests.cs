@@ -40,6 +40,7 @@ namespace dorderen.Tests
             using (Ambiente a = new Ambiente())
             {
                 a.Receptor(protocoloAntigo: true);
+                a.Portal(amostra: false);
                 MainWin mw = a.Inicia();
                 Assert.True(Ambiente.Esperar(() => mw.lbl_evverex.Text == "On-line"));
             }
@@ -58,8 +59,9 @@ namespace dorderen.Tests
             }
         }
 
+        // a thread de leitura espera 30 s antes de verificar o site de novo
         [Fact]
-        public void SiteForaDoArFicaOffLine()
+        public void SiteForaDoArFicaOffLineAteVoltar()
         {
             using (Ambiente a = new Ambiente())
             {
@@ -67,6 +69,10 @@ namespace dorderen.Tests
                 MainWin mw = a.Inicia();
                 Assert.True(a.EsperaMensagem("URL Não Encontrada"));
                 Assert.Equal("Off-line", mw.lbl_site.Text);
+
+                a.Portal(amostra: false);
+                Assert.True(a.EsperaMensagem("Site On-line"));
+                Assert.True(a.EsperaMensagem("Não há informações a serem processadas"));
             }
         }
     }
