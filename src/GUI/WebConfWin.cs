@@ -19,13 +19,11 @@ namespace dorderen.GUI
         private Button btn_gravar;
         private log Log;
         private HttpRequisicao http;
-        private MainWin mw;
 
         public WebConfWin(log l, HttpRequisicao h, MainWin m)
         {
             Log = l;
             http = h;
-            mw = m;
             DesenhaForm();
         }
 
