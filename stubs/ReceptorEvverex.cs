@@ -62,6 +62,8 @@ namespace stubs
 
                 // resposta: [tamanho][senha][0] no antigo, [tamanho][1][tam][senha][0]... no atual
                 byte[] logon = Recebe(cliente);
+                if (logon == null)
+                    return; // o cliente fechou antes de responder
                 int inicio = protocoloAntigo ? 2 : 4;
                 int fim = Array.IndexOf(logon, (byte)0, inicio);
                 string recebida = Encoding.ASCII.GetString(logon, inicio, (fim < 0 ? logon.Length : fim) - inicio);
