@@ -105,7 +105,7 @@ namespace dorderen
         public bool lerUserSenha()
         {
             senhas = new ArrayList();
-            string xmlfile = "usuario.xml";
+            string xmlfile = System.IO.Path.GetDirectoryName(Application.ExecutablePath) + "\\usuario.xml";
             XmlTextReader textReader = new XmlTextReader(xmlfile);
             
             try

@@ -156,7 +156,7 @@ namespace dorderen
             {
             }
             DataTable dt_config_int = config.Tables["internet"];
-            if (dt_config_int != null && dt_config_int.Rows.Count > 0)
+            if (dt_config_int != null && dt_config_int.Rows.Count > 0 && dt_config_int.Columns.Contains("pagina"))
                 new Thread(new SincronismoSite(dt_config_int.Rows[0]["pagina"].ToString(), this).ConectaSite).Start();
         }
 

@@ -28,12 +28,13 @@ namespace dorderen.Tests
         public readonly string ArquivoComandos = PastaLog + "/comandos.xml";
         public MainWin Mw;
         List<Action> paradas = new List<Action>();
+        string pastaDeTrabalho = Environment.CurrentDirectory;
 
         public Ambiente(string senhaEvverex = "evv123", string senhaLogin = "")
         {
+            if (Directory.Exists(PastaLog))
+                Directory.Delete(PastaLog, true);
             Directory.CreateDirectory(PastaLog);
-            foreach (string f in Directory.GetFiles(PastaLog))
-                File.Delete(f);
             File.Copy(Arquivo("comandos.xml"), ArquivoComandos);
             File.WriteAllText(Arquivo("configuracao.xml"),
                 "<configuracao><internet><servidor>127.0.0.1</servidor><porta_tcp>" + PortaTcp + "</porta_tcp>" +
@@ -82,9 +83,11 @@ namespace dorderen.Tests
             paradas.Add(new PortalSite(PortaHttp, "12345plugin", ArquivoComandos).Para);
         }
 
-        // como o programa: login (senha vazia) e a tela principal, que inicia a comunicação
-        public MainWin Inicia()
+        // como o programa: login (senha vazia) e a tela principal, que inicia a comunicação;
+        // com 'pasta', iniciado de outra pasta de trabalho que não a do executável
+        public MainWin Inicia(string pasta = null)
         {
+            Environment.CurrentDirectory = pasta ?? pastaDeTrabalho;
             Mw = Program.Entrar();
             Mw.Show();
             return Mw;
@@ -172,6 +175,7 @@ namespace dorderen.Tests
                 Mw.Close();
             foreach (Action para in paradas)
                 para();
+            Environment.CurrentDirectory = pastaDeTrabalho;
         }
     }
 }

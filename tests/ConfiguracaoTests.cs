@@ -61,12 +61,69 @@ namespace dorderen.Tests
             }
         }
 
+        // um endereço que não se lê como IP não chega a criar o soquete; corrigido na aba Internet, grava e conecta
+        [Fact]
+        public void InternetCorrigeUmEnderecoInvalido()
+        {
+            using (Ambiente a = new Ambiente())
+            {
+                a.Receptor();
+                a.Portal(amostra: false);
+                string conf = Ambiente.Arquivo("configuracao.xml");
+                File.WriteAllText(conf, File.ReadAllText(conf).Replace(">127.0.0.1<", ">127.0.0.1.<"));
+                MainWin mw = a.Inicia();
+                Assert.True(Ambiente.Esperar(() => a.Mensagens().Any(m => m.StartsWith("Erro ao conectar-se no servidor"))));
+
+                int maximo = 0;
+                List<string> mensagens = NaAba(mw, "Internet", aba =>
+                {
+                    maximo = Texto(aba, "txt_ipServidor").MaxLength;
+                    Texto(aba, "txt_ipServidor").Text = "127.0.0.1";
+                    Gravar(aba);
+                });
+
+                Assert.True(maximo >= "255.255.255.255".Length);
+                Assert.Equal(new[] { "Dados Gravados com Sucesso!" }, mensagens);
+                Assert.True(a.EsperaMensagem("Evverex On-line"));
+            }
+        }
+
+        // sem a tabela internet em configuracao.xml: avisa e segue; as abas Internet e Arquivo de Log a criam
+        [Fact]
+        public void SemConfiguracaoAvisaEGravaInternetELog()
+        {
+            using (Ambiente a = new Ambiente())
+            {
+                File.WriteAllText(Ambiente.Arquivo("configuracao.xml"), "<configuracao />");
+                MainWin mw = null;
+                List<string> mensagens = Ambiente.ComDialogos(() => { mw = a.Inicia(); Ambiente.Esperar(() => false, 2); });
+                const string semLog = "Impossível gravar o resgistro de log ou arquivo inexistente.";
+                Assert.Equal(new[] { "Falha na leitura do arquivo de configuração.", semLog }, mensagens);
+
+                mensagens = NaAba(mw, "Internet", aba =>
+                {
+                    Texto(aba, "txt_ipServidor").Text = "127.0.0.1";
+                    Texto(aba, "txt_tcp").Text = a.PortaTcp.ToString();
+                    Gravar(aba);
+                });
+                mensagens.AddRange(NaAba(mw, "Arquivo de Log", aba =>
+                {
+                    Texto(aba, "txt_log").Text = "\\tmp\\dorderen_testes\\evverex.txt";
+                    Gravar(aba);
+                }));
+
+                Assert.Equal(new[] { "Dados Gravados com Sucesso!", semLog, "Dados Gravados com Sucesso!", semLog }, mensagens);
+                mw.MudaTexto("log configurado", System.Drawing.Color.DarkGreen);
+                Assert.True(a.EsperaMensagem("log configurado"));
+            }
+        }
+
         [Fact]
         public void SenhaGravaSoQuandoAsSenhasConferem()
         {
             using (Ambiente a = new Ambiente())
             {
-                List<string> mensagens = NaAba(a.Inicia(), "Senha", aba =>
+                List<string> mensagens = NaAba(a.Inicia(Ambiente.PastaLog), "Senha", aba =>
                 {
                     Texto(aba, "txt_novaSenha").Text = "nova1";
                     Texto(aba, "txt_confSenha").Text = "nova2";
@@ -115,28 +172,32 @@ namespace dorderen.Tests
         {
             using (Ambiente a = new Ambiente())
             {
-                MainWin mw = a.Inicia();
-                Directory.CreateDirectory(Ambiente.PastaLog + "/novo");
+                // um nome sem pasta fica na pasta de trabalho
+                MainWin mw = a.Inicia(Ambiente.PastaLog);
+                Directory.CreateDirectory(Ambiente.PastaLog + "/novo.1");
 
                 string mostrado = null;
                 List<string> mensagens = NaAba(mw, "Arquivo de Log", aba =>
                 {
                     mostrado = Texto(aba, "txt_log").Text;
-                    foreach (string log in new[] { "naoexiste\\log.txt", "novo\\log.csv", "novo\\log.txt" })
+                    string pasta = "\\tmp\\dorderen_testes\\";
+                    foreach (string log in new[] { pasta + "naoexiste\\log.txt", pasta + "novo.1\\log.csv", "local.txt", pasta + "novo.1\\log.txt" })
                     {
-                        Texto(aba, "txt_log").Text = "\\tmp\\dorderen_testes\\" + log;
+                        Texto(aba, "txt_log").Text = log;
                         Gravar(aba);
                     }
                 });
 
                 Assert.Equal("\\tmp\\dorderen_testes\\evverex.txt", mostrado);
                 Assert.Equal(new[] { "Diretório não existe.", "Dados Gravados com Sucesso!",
-                    "Formato de Arquivo diferente do padrão '.txt' ", "Dados Gravados com Sucesso!" }, mensagens);
+                    "Formato de Arquivo diferente do padrão '.txt' ", "Dados Gravados com Sucesso!", "Dados Gravados com Sucesso!" }, mensagens);
+                string dia = "_" + DateTime.Now.ToString("dd-MM-yyyy") + ".txt";
+                Assert.Contains("Atualizado: Configurações de Log", File.ReadAllText(Ambiente.PastaLog + "/local" + dia));
                 Assert.Contains("Falha ao criar um novo Arquivo de Log, Formato Inválido!", a.Mensagens());
                 mw.MudaTexto("mensagem depois da troca", System.Drawing.Color.DarkGreen);
                 Assert.True(a.EsperaMensagem("mensagem depois da troca"));
                 Assert.Contains("mensagem depois da troca",
-                    File.ReadAllText(Ambiente.PastaLog + "/novo/log_" + DateTime.Now.ToString("dd-MM-yyyy") + ".txt"));
+                    File.ReadAllText(Ambiente.PastaLog + "/novo.1/log" + dia));
             }
         }
     }

@@ -12,7 +12,8 @@ namespace dorderen.Tests
         {
             using (Ambiente a = new Ambiente())
             {
-                a.Inicia();
+                // iniciado de outra pasta, lê usuario.xml e configuracao.xml da sua
+                Assert.Empty(Ambiente.ComDialogos(() => a.Inicia(Ambiente.PastaLog)));
                 Assert.True(a.EsperaMensagem("Conectando..."));
                 string arquivo = Ambiente.PastaLog + "/evverex_" + DateTime.Now.ToString("dd-MM-yyyy") + ".txt";
                 Assert.Contains(" Conectando...", File.ReadAllText(arquivo));

@@ -59,7 +59,7 @@ namespace dorderen.Comunicação
 
             maqstate = 0;
             onLine = false;
-            servicos = new ArrayList();
+            servicos = ArrayList.Synchronized(new ArrayList());
 
             buf_tx = new Byte[256];
             buf_rx = new Byte[1300];
@@ -85,6 +85,7 @@ namespace dorderen.Comunicação
         {
             onLine = false;
             maqstate = 0;
+            if (server == null) return true;
             if (server.Connected) server.Shutdown(SocketShutdown.Both);
             server.Close();
             
@@ -222,8 +223,9 @@ namespace dorderen.Comunicação
                             }
 
                             // processa variável recebida
-                            if (rxsize != 0)
+                            if (rxsize != 0 || rxtotal >= 16)
                             {
+                                ok = false;
                                 rxtotal += rxsize;
                                 while (rxtotal >= 16)
                                 {
@@ -261,10 +263,11 @@ namespace dorderen.Comunicação
                                     // Verificar se chegou ao final , senão conta mais um bloco
                                     if (((roundrx * 16 + i) == lenrx) || ((roundrx * 16 + i) == buf_rx.Length))
                                     {
-                                        // Chegou ao fim , reinicia variáveis e da ok para próximas operações
-                                        rxtotal = 0;
+                                        // Chegou ao fim , reinicia variáveis e da ok para próximas operações;
+                                        // o que sobrou no buffer é do próximo quadro
                                         roundrx = 0;
                                         ok = true;
+                                        break;
                                     }
                                     else
                                         // Não chegou no fim do dado , contabiliza mais um bloco 16 bytes
@@ -350,7 +353,7 @@ namespace dorderen.Comunicação
                                             }
 
                                             //verifica se é uma resposta de solicitação de logon
-                                            if (buf_rx[(int)BUFPOS.DADO + 2] == (int)'C')
+                                            else if (buf_rx[(int)BUFPOS.DADO + 2] == (int)'C')
                                             {
                                                 // Verifica tamanho de dados 
                                                 if (buf_rx[(int)BUFPOS.DADO] == 0x01)
@@ -367,8 +370,8 @@ namespace dorderen.Comunicação
                                                     // Passa a ler o numero da versão do protocolo
                                                     protver = (int)buf_rx[(int)BUFPOS.DADO + 3] * 256 + (int)buf_rx[(int)BUFPOS.DADO + 4];
                                                     //Monta o pacote de resposta
-                                                    buf_tx[(int)BUFPOS.TAMANHO + 0] = (byte)((4 + senha.Length + 7) >> 8);
-                                                    buf_tx[(int)BUFPOS.TAMANHO + 1] = (byte)((4 + senha.Length + 7) & 0xff);
+                                                    buf_tx[(int)BUFPOS.TAMANHO + 0] = (byte)((4 + senha.Length + 8) >> 8);
+                                                    buf_tx[(int)BUFPOS.TAMANHO + 1] = (byte)((4 + senha.Length + 8) & 0xff);
                                                     buf_tx[(int)BUFPOS.ID_ISEP + 0] = 1;
                                                     buf_tx[(int)BUFPOS.ID_ISEP + 1] = (byte)(senha.Length + 1);
                                                     Encoding.ASCII.GetBytes(senha).CopyTo(buf_tx, (int)BUFPOS.ID_ISEP + 2);
@@ -379,8 +382,8 @@ namespace dorderen.Comunicação
                                                     buf_tx[(int)BUFPOS.ID_ISEP + 2 + senha.Length + 4] = 3;
                                                     buf_tx[(int)BUFPOS.ID_ISEP + 2 + senha.Length + 5] = 2;
                                                     buf_tx[(int)BUFPOS.ID_ISEP + 2 + senha.Length + 6] = 0;
-                                                    buf_tx[(int)BUFPOS.ID_ISEP + 2 + senha.Length + 6] = 60;
-                                                    WriteCriptoBuffer(buf_tx, (int)BUFPOS.ID_ISEP + 2 + senha.Length + 7);
+                                                    buf_tx[(int)BUFPOS.ID_ISEP + 2 + senha.Length + 7] = 60;
+                                                    WriteCriptoBuffer(buf_tx, (int)BUFPOS.ID_ISEP + 2 + senha.Length + 8);
                                                 }
                                             }
 
@@ -429,8 +432,12 @@ namespace dorderen.Comunicação
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                // a thread termina: avisa o erro e mostra o Evverex Off-line
+                onLine = false;
+                viewer("Erro na comunicação com o servidor Evverex: " + ex.Message);
+                Mw.MudaStatus("Evverex", onLine);
             }
             finally
             {

@@ -108,7 +108,6 @@ namespace dorderen.Comunicação
         {
             int cls;
             strCmd = "";
-            aguarda_resp.Set();
             int k = 0;
             int j;
             int tam = resposta.Length >= 2 ? resposta[0] * 256 + resposta[1] : 0;
@@ -201,13 +200,14 @@ namespace dorderen.Comunicação
                 Mw.MudaTexto("Erro, timeout de lido", Color.DarkRed);
                 State = 11;
             }
+            aguarda_resp.Set();
         }//-------------- myRetExecute
 
         /* Método responsável por ler o arquivo de configuração*/
         public void lerTempo()
         {
             DataSet myconf = new DataSet();
-            string xmlfile = "configuracao.xml";
+            string xmlfile = Path.GetDirectoryName(Application.ExecutablePath) + "\\configuracao.xml";
             XmlTextReader textReader = new XmlTextReader(xmlfile);
 
             while (textReader.Read())
@@ -279,7 +279,7 @@ namespace dorderen.Comunicação
                 {
                     //EXECUTANDO - Espera o evverex conectar
                     case 0:
-                        if (myEvverex.Online)
+                        if (myEvverex != null && myEvverex.Online)
                         {
                             aguarda_resp.WaitOne();    //Espera o evverex conectar
                             status++;
@@ -345,6 +345,7 @@ namespace dorderen.Comunicação
                         {
                             for (int t = 0; t < myTable.Rows.Count; t++)
                             {
+                                State = 1;
                                 enviaCmdSite(t);
                                 contador = 0;
                                 string x = myTable.Rows[t][5].ToString();
@@ -381,6 +382,7 @@ namespace dorderen.Comunicação
                         catch
                         {
                             Mw.MudaTexto("Falha ao Executar e devolver a resposta para servidor", Color.DarkRed);
+                            status = 1;
                         }
 
                         break;
@@ -569,7 +571,8 @@ namespace dorderen.Comunicação
         //estes metodos servem para finalizar as conexões
         public void Kill()
         {
-            myEvverex.Kill();
+            if (myEvverex != null)
+                myEvverex.Kill();
         }
 
         public void KillHttp()
@@ -652,6 +655,7 @@ namespace dorderen.Comunicação
 
         public void Reconectar()
         {
+            if (myEvverex == null) return;
             myEvverex.Disconnect();
             myEvverex.Connect();
         }
@@ -667,7 +671,7 @@ namespace dorderen.Comunicação
         public bool StatusSite// estado da conexão
         {
             
-            get { return this.StatusSite; }
+            get { return cont >= 0; } // a última leitura do site respondeu
         }//----------- StatusSite
 
 

@@ -76,7 +76,7 @@ namespace dorderen.GUI
             //
             this.txt_ipServidor = new System.Windows.Forms.TextBox();
             this.txt_ipServidor.Location = new System.Drawing.Point(24, 18);
-            this.txt_ipServidor.MaxLength = 12;
+            this.txt_ipServidor.MaxLength = 15;
             this.txt_ipServidor.Name = "txt_ipServidor";
             this.txt_ipServidor.Size = new System.Drawing.Size(87, 20);
             this.txt_ipServidor.TabIndex = 0;

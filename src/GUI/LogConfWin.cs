@@ -115,7 +115,7 @@ namespace dorderen.GUI
                 dt_config_int = config.Tables["internet"];
             }
 
-            if (dt_config_int.Rows.Count > 0)
+            if (dt_config_int.Rows.Count > 0 && dt_config_int.Columns.Contains("log"))
             {
                 txt_log.Text = dt_config_int.Rows[0]["log"].ToString();
             }
@@ -140,6 +140,10 @@ namespace dorderen.GUI
                 dt_config_int = config.Tables["internet"];
             }
 
+            if (!dt_config_int.Columns.Contains("log"))
+                dt_config_int.Columns.Add("log");
+            if (dt_config_int.Rows.Count == 0)
+                dt_config_int.Rows.Add(dt_config_int.NewRow());
             dt_config_int.Rows[0]["log"] = txt_log.Text;
             newLog = txt_log.Text;
            
@@ -153,7 +157,7 @@ namespace dorderen.GUI
                 dir = dir.ToString() + path[i].ToString();
                 dir = dir.ToString() + "\\";
             }
-            DirectoryInfo Verificadir = new DirectoryInfo(dir);
+            DirectoryInfo Verificadir = new DirectoryInfo(dir == "" ? "." : dir);
             if (!Verificadir.Exists)
             {
                 MessageBox.Show("Diretório não existe.", "Erro", MessageBoxButtons.OK, MessageBoxIcon.Warning);

@@ -149,7 +149,7 @@ namespace dorderen.GUI
             this.pct_logo.Parent = this.panel1;
 
             //dados usuario
-            string nomeArquivo = "usuario.xml"; //dados do arquivo
+            string nomeArquivo = System.IO.Path.GetDirectoryName(Application.ExecutablePath) + "\\usuario.xml"; //dados do arquivo
             XmlTextReader reader = new XmlTextReader(nomeArquivo);
             reader.DtdProcessing = DtdProcessing.Ignore;
             reader.XmlResolver = null;
@@ -192,7 +192,7 @@ namespace dorderen.GUI
                 DataSet ds = new DataSet();
                 try
                 {
-                    ds.ReadXml("usuario.xml", XmlReadMode.InferSchema);
+                    ds.ReadXml(System.IO.Path.GetDirectoryName(Application.ExecutablePath) + "\\usuario.xml", XmlReadMode.InferSchema);
                 }
                 catch
                 {
@@ -214,8 +214,8 @@ namespace dorderen.GUI
 
                 if (dt.Rows.Count == 0)
                 {
-                    string[] itens = new string[2];
-                    for (int i = 0; i < 2; i++) itens[i] = ("");
+                    string[] itens = new string[dt.Columns.Count];
+                    for (int i = 0; i < itens.Length; i++) itens[i] = ("");
                     dt.Rows.Add(itens);
                 }
 
@@ -239,7 +239,7 @@ namespace dorderen.GUI
                     }
 
                 dt.Rows[0][(string)txt_novaSenha.Tag] = text;
-                ds.WriteXml("usuario.xml");
+                ds.WriteXml(System.IO.Path.GetDirectoryName(Application.ExecutablePath) + "\\usuario.xml");
 
                 MessageBox.Show("Dados Gravados com Sucesso!", "Informativo", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 Log.gravaLog("Atualizado: Dados Senha", System.Drawing.Color.DarkGreen);

@@ -83,7 +83,7 @@ namespace dorderen.GUI
             this.Controls.Add(this.btn_gravar);
 
             DataTable tb = LerConfiguracao().Tables["internet"];
-            if (tb != null && tb.Rows.Count > 0)
+            if (tb != null && tb.Rows.Count > 0 && tb.Columns.Contains("pagina"))
             {
                 this.txt_pagina.Text = tb.Rows[0]["pagina"].ToString();
                 this.txt_paginaReceiver.Text = tb.Rows[0]["paginaReceiver"].ToString();

@@ -32,7 +32,7 @@ namespace dorderen.GUI
                 string data_hora_log = data_hora.ToString() + " " + msgm.ToString();
                 string[] path_log = Log.Split('.');
                 string data = System.DateTime.Now.Day.ToString().PadLeft(2, '0') + "-" + System.DateTime.Now.Month.ToString().PadLeft(2, '0') + "-" + System.DateTime.Now.Year.ToString().PadLeft(2, '0');
-                arqlog = path_log[0].ToString() + "_" + data.ToString() + ".txt";
+                arqlog = String.Join(".", path_log, 0, Math.Max(path_log.Length - 1, 1)) + "_" + data.ToString() + ".txt";
                 if (dtg != null)
                 {
                     try
@@ -94,7 +94,7 @@ namespace dorderen.GUI
                 dt_config_int = config.Tables["internet"];
             }
 
-            if (dt_config_int.Rows.Count > 0)
+            if (dt_config_int.Rows.Count > 0 && dt_config_int.Columns.Contains("log"))
             {
                 Log = dt_config_int.Rows[0]["log"].ToString();
             }
