@@ -486,16 +486,16 @@ namespace dorderen.Comunicação
                         else
                         {
                             stream = myResponse.GetResponseStream();
-                            DataSet myAdpter = new DataSet();
+                            DataSet dsSite = new DataSet();
                             try
                             {
                                 XmlReaderSettings settings = new XmlReaderSettings();
                                 settings.DtdProcessing = DtdProcessing.Prohibit;
                                 settings.XmlResolver = null;
-                                myAdpter.ReadXml(XmlReader.Create(stream, settings));
+                                dsSite.ReadXml(XmlReader.Create(stream, settings));
                                 Mw.MudaTexto("Lendo os valores da site", Color.DarkGreen);
 
-                                myTable = myAdpter.Tables["Comando"];
+                                myTable = dsSite.Tables["Comando"];
                                 retorno = 1;
                             }
 

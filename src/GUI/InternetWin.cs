@@ -179,12 +179,12 @@ namespace dorderen.GUI
 				this.txt_ipServidor.Text	= tb.Rows[0]["servidor"].ToString();
 				this.txt_tcp.Text			= tb.Rows[0]["porta_tcp"].ToString();
 				string s = tb.Rows[0]["senha"].ToString();
-                byte[] nJr = new byte[16];
+                byte[] key = new byte[16];
                 for (int i = 0; i < 16; i++)
-                    nJr[i] = (byte)Convert.ToInt16(s.Substring(i * 2, 2), 16);
-                TRijndael nCryptR = new TRijndael(mykey);
-                nCryptR.AESDecode(ref nJr);
-                s = Encoding.ASCII.GetString(nJr);
+                    key[i] = (byte)Convert.ToInt16(s.Substring(i * 2, 2), 16);
+                TRijndael myRijndael = new TRijndael(mykey);
+                myRijndael.AESDecode(ref key);
+                s = Encoding.ASCII.GetString(key);
                 this.txt_senha.Text = s.TrimEnd('\0');
 			}
  
@@ -221,19 +221,19 @@ namespace dorderen.GUI
 			tb.Rows[0]["servidor"]	= this.txt_ipServidor.Text.ToString();
 			tb.Rows[0]["porta_tcp"]	= this.txt_tcp.Text.ToString();
 
-            byte[] nJ = new byte[16];
+            byte[] key = new byte[16];
             for (i = 0; i < txt_senha.Text.Length; i++)
-                nJ[i] = (byte)txt_senha.Text[i];
+                key[i] = (byte)txt_senha.Text[i];
             for (; i < 16; i++)
-                nJ[i] = 0;
-            TRijndael nCrypt = new TRijndael(mykey);
-            nCrypt.AESEncode( ref nJ );
+                key[i] = 0;
+            TRijndael myRijndael = new TRijndael(mykey);
+            myRijndael.AESEncode( ref key );
             strKey = "";
             for ( i=0 ; i< 16 ; i ++ )
             {
-                if ( nJ[i] < 16 )
+                if ( key[i] < 16 )
                     strKey = strKey + "0";
-                strKey = strKey + Convert.ToString(nJ[i], 16);
+                strKey = strKey + Convert.ToString(key[i], 16);
             }
 
 			tb.Rows[0]["senha"]		= strKey.ToString();

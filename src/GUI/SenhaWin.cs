@@ -18,7 +18,7 @@ namespace dorderen.GUI
           }); 
 
         private Label lbl_tit_Senha;
-        private TextBox txt_txt_senhaAtual;
+        private TextBox txt_senhaAtual;
         private TextBox txt_confSenha;
         private TextBox txt_novaSenha;
         private GroupBox group_1;
@@ -60,21 +60,21 @@ namespace dorderen.GUI
             group_1 = new GroupBox();
             group_1.ForeColor = System.Drawing.Color.Black;
             group_1.Location = new System.Drawing.Point(13, 61);
-            group_1.Name = "grorup_1";
+            group_1.Name = "group_1";
             group_1.Size = new System.Drawing.Size(108, 48);
             group_1.TabIndex = 2;
             group_1.TabStop = false;
             group_1.Text = "Senha Atual";
             this.Controls.Add(group_1);
 
-            this.txt_txt_senhaAtual = new System.Windows.Forms.TextBox();
-            this.txt_txt_senhaAtual.Location = new System.Drawing.Point(24, 18);
-            this.txt_txt_senhaAtual.MaxLength = 6;
-            this.txt_txt_senhaAtual.Name = "txt_txt_senhaAtual";
-            this.txt_txt_senhaAtual.PasswordChar = '*';
-            this.txt_txt_senhaAtual.Size = new System.Drawing.Size(60, 20);
-            this.txt_txt_senhaAtual.TabIndex = 3;
-            group_1.Controls.Add(this.txt_txt_senhaAtual);
+            this.txt_senhaAtual = new System.Windows.Forms.TextBox();
+            this.txt_senhaAtual.Location = new System.Drawing.Point(24, 18);
+            this.txt_senhaAtual.MaxLength = 6;
+            this.txt_senhaAtual.Name = "txt_senhaAtual";
+            this.txt_senhaAtual.PasswordChar = '*';
+            this.txt_senhaAtual.Size = new System.Drawing.Size(60, 20);
+            this.txt_senhaAtual.TabIndex = 3;
+            group_1.Controls.Add(this.txt_senhaAtual);
 
             group_2 = new GroupBox();
             group_2.ForeColor = System.Drawing.Color.Black;
@@ -185,7 +185,7 @@ namespace dorderen.GUI
 
         private void btn_gravar_Click(object sender, EventArgs e)
         {
-            if ((txt_novaSenha.Text == txt_confSenha.Text) && (txt_txt_senhaAtual.Text == senha))
+            if ((txt_novaSenha.Text == txt_confSenha.Text) && (txt_senhaAtual.Text == senha))
             {
                 //configura arquivo XML
                 byte[] key = new byte[16];
@@ -247,7 +247,7 @@ namespace dorderen.GUI
             else
             {
                 MessageBox.Show("Algumas das senhas não conferem!", "Erro", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                txt_txt_senhaAtual.Focus();
+                txt_senhaAtual.Focus();
             }
         }
 
