@@ -119,9 +119,9 @@ namespace dorderen
                     if (textReader.NodeType == XmlNodeType.Text)
                     {
 
-                        if (tag.ToString() == "senha")
+                        if (tag == "senha")
                         {
-                            senha = textReader.Value.ToString();
+                            senha = textReader.Value;
                             Byte[] key = new Byte[16];
                             int i;
                             for (i = 0; i < 16; i++)
@@ -178,7 +178,7 @@ namespace dorderen
             
             for (int i = 0; i < senhas.Count; i++)
             {
-                if (senhas[i].ToString() == txt_senha.Text.ToString())
+                if (senhas[i].ToString() == txt_senha.Text)
                 {
                     btn_ok.DialogResult = DialogResult.OK;
                     txt_senha.Text = "";

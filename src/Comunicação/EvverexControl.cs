@@ -252,7 +252,7 @@ namespace dorderen.Comunicação
                                     // Verifica o tamanho recebido
                                     if (roundrx == 0)
                                     {
-                                        lenrx = (((int)(bloco[0])) << 8) + (int)(bloco[1]);
+                                        lenrx = (bloco[0] << 8) + bloco[1];
                                     }
 
                                     // põe no buffer definitivo a leitura (poderia fazer movimento de vetor , but ...)
@@ -286,7 +286,7 @@ namespace dorderen.Comunicação
                                     {
                                         Byte[] comando = (Byte[])servicos[0];
                                         servicos.RemoveAt(0);
-                                        WriteCriptoBuffer(comando, (int)comando[0] * 256 + (int)comando[1]);
+                                        WriteCriptoBuffer(comando, comando[0] * 256 + comando[1]);
                                     }
                                 }
                             }
@@ -316,7 +316,7 @@ namespace dorderen.Comunicação
                             if (ok)
                             {
                                 // Calcula o tamanho colocado no buffer pelo servidor evverex
-                                int len = (int)buf_rx[(int)BUFPOS.TAMANHO] * 256 + (int)buf_rx[(int)((int)BUFPOS.TAMANHO + 1)];
+                                int len = buf_rx[(int)BUFPOS.TAMANHO] * 256 + buf_rx[(int)BUFPOS.TAMANHO + 1];
                                 if (len > buf_rx.Length) len = buf_rx.Length;
 
                                 // Servico do evverex
@@ -335,7 +335,7 @@ namespace dorderen.Comunicação
                                         else
                                         {
                                             //verifica se é um keep alive ou está ocupado fazendo alguma coisa
-                                            if (buf_rx[(int)BUFPOS.DADO + 2] == (int)'B')
+                                            if (buf_rx[(int)BUFPOS.DADO + 2] == 'B')
                                             {
                                                 // Seta do buffer valores de ocupado
                                                 buf_rx[(int)BUFPOS.TAMANHO] = 0x00;
@@ -353,7 +353,7 @@ namespace dorderen.Comunicação
                                             }
 
                                             //verifica se é uma resposta de solicitação de logon
-                                            else if (buf_rx[(int)BUFPOS.DADO + 2] == (int)'C')
+                                            else if (buf_rx[(int)BUFPOS.DADO + 2] == 'C')
                                             {
                                                 // Verifica tamanho de dados 
                                                 if (buf_rx[(int)BUFPOS.DADO] == 0x01)
@@ -368,7 +368,7 @@ namespace dorderen.Comunicação
                                                 else
                                                 {
                                                     // Passa a ler o numero da versão do protocolo
-                                                    protver = (int)buf_rx[(int)BUFPOS.DADO + 3] * 256 + (int)buf_rx[(int)BUFPOS.DADO + 4];
+                                                    protver = buf_rx[(int)BUFPOS.DADO + 3] * 256 + buf_rx[(int)BUFPOS.DADO + 4];
                                                     //Monta o pacote de resposta
                                                     buf_tx[(int)BUFPOS.TAMANHO + 0] = (byte)((4 + senha.Length + 8) >> 8);
                                                     buf_tx[(int)BUFPOS.TAMANHO + 1] = (byte)((4 + senha.Length + 8) & 0xff);
@@ -388,7 +388,7 @@ namespace dorderen.Comunicação
                                             }
 
                                             // verifica se é uma mensagem de logon confirmado
-                                            else if (buf_rx[(int)BUFPOS.DADO + 2] == (int)'\x10')
+                                            else if (buf_rx[(int)BUFPOS.DADO + 2] == 0x10)
                                             {
                                                 onLine = true;
                                                 func_retorno(buf_rx);

@@ -99,7 +99,7 @@ namespace dorderen.Comunicação
          * conexão está*/
         private void myCurrentStatus(string msg)
         {
-            Mw.MudaTexto(msg.ToString(), Color.DarkGreen);
+            Mw.MudaTexto(msg, Color.DarkGreen);
         }
         
         /* rotina responsavel por retornar  estado da execução do comando no site
@@ -206,7 +206,6 @@ namespace dorderen.Comunicação
         /* Método responsável por ler o arquivo de configuração*/
         public void lerTempo()
         {
-            DataSet myconf = new DataSet();
             string xmlfile = Path.GetDirectoryName(Application.ExecutablePath) + "\\configuracao.xml";
             XmlTextReader textReader = new XmlTextReader(xmlfile);
 
@@ -219,9 +218,9 @@ namespace dorderen.Comunicação
                 if (textReader.NodeType == XmlNodeType.Text)
                 {
 
-                    if (tag.ToString() == "senhaPlugin")
+                    if (tag == "senhaPlugin")
                     {
-                        senha = textReader.Value.ToString();
+                        senha = textReader.Value;
 
                         Byte[] key = new Byte[16];
                         int i;
@@ -230,7 +229,7 @@ namespace dorderen.Comunicação
                             key[i] = Convert.ToByte(Convert.ToInt16(senha.Substring(i * 2, 2), 16));
                         }
 
-                        Comunicação.TRijndael myrij = new Comunicação.TRijndael(mykey);
+                        TRijndael myrij = new TRijndael(mykey);
 
                         myrij.AESDecode(ref key);
 
@@ -238,19 +237,19 @@ namespace dorderen.Comunicação
                         senha = senha.TrimEnd('\0');
                     }
 
-                    if (tag.ToString() == "tempo")
+                    if (tag == "tempo")
                     {
-                        Tempo = (Convert.ToInt32(textReader.Value.ToString())*300);
+                        Tempo = (Convert.ToInt32(textReader.Value)*300);
                     }
 
 
-                    if (tag.ToString() == "pagina")
+                    if (tag == "pagina")
                     {
-                        pagina = textReader.Value.ToString();
+                        pagina = textReader.Value;
                     }
-                    if (tag.ToString() == "paginaReceiver")
+                    if (tag == "paginaReceiver")
                     {
-                        paginaReceiver = textReader.Value.ToString();
+                        paginaReceiver = textReader.Value;
                     }  
 
                 }
@@ -357,7 +356,7 @@ namespace dorderen.Comunicação
                                 for (int i = 0; i < ch.Length; i++)
                                 {
                                     aux = ch[i].ToString() + ch[i + 1].ToString();
-                                    buff[contador] = Convert.ToByte(aux.ToString());
+                                    buff[contador] = Convert.ToByte(aux);
                                     contador++; i++;
 
                                 }
@@ -396,10 +395,8 @@ namespace dorderen.Comunicação
          * para o site com o intuito de exibir na tabela Site_Comando e os que
          * finalizaram a execução ser removida na tabela Comando*/
         
-        public void enviaCmdSite(int vl)
+        public void enviaCmdSite(int t)
         {
-            int t =vl;
-            
             HttpWebRequest myRequisicao = (HttpWebRequest)WebRequest.Create(paginaReceiver);   
             myRequisicao.ContentType = "application/x-www-form-urlencoded";
 
@@ -438,12 +435,12 @@ namespace dorderen.Comunicação
             int retorno=0;
             //preparando a senha para comparar no site
             Mw.MudaTexto("Preparando Senha do EVVEREX plugin.", Color.DarkGreen);
-            Cod_Es = senha.ToString().Substring(0, 5);
-            User = "plugin_"+Cod_Es.ToString()+"@contas.example";
+            Cod_Es = senha.Substring(0, 5);
+            User = "plugin_"+Cod_Es+"@contas.example";
 
-            PostRetorno = "?user=" + User.ToString() + "&senha=" + senha.ToString() + "&cod_es=" + Cod_Es.ToString();
+            PostRetorno = "?user=" + User + "&senha=" + senha + "&cod_es=" + Cod_Es;
 
-            HttpWebRequest myRequisicao = (HttpWebRequest)WebRequest.Create(pagina.ToString() + PostRetorno.ToString());
+            HttpWebRequest myRequisicao = (HttpWebRequest)WebRequest.Create(pagina + PostRetorno);
             
             myRequisicao.ContentType = "application/x-www-form-urlencoded";
 
@@ -469,7 +466,7 @@ namespace dorderen.Comunicação
                     {
                        
                         Mw.MudaTexto("Senha do EVVEREX plugin Inválida!", Color.DarkRed);
-                        ((IDisposable)myResponse).Dispose();
+                        myResponse.Dispose();
                         myResponse.Close();
                     }
                     else
@@ -478,7 +475,7 @@ namespace dorderen.Comunicação
                         {
                             Mw.MudaTexto("Este site não contém certificado de autenticação.", Color.DarkRed);
                             Mw.MudaTexto("Fecha a conexão com o site", Color.DarkGreen);
-                            ((IDisposable)myResponse).Dispose();
+                            myResponse.Dispose();
                             myResponse.Close();
                             retorno = -2;
                         }
@@ -511,7 +508,7 @@ namespace dorderen.Comunicação
                                 
 
 
-                                 ((IDisposable)myResponse).Dispose();
+                                 myResponse.Dispose();
                                  myResponse.Close();
                                  stream.Close();
                                
@@ -535,7 +532,7 @@ namespace dorderen.Comunicação
         bool my_RemoteCertificateValidationCallback(object sender, X509Certificate certificate,X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             temCertificado = true;
-            if (sslPolicyErrors.ToString() != "None")
+            if (sslPolicyErrors != SslPolicyErrors.None)
             {
                 Mw.MudaTexto("Certificado deste site contem erros.", Color.DarkRed);
                 retorno = false;
@@ -583,7 +580,7 @@ namespace dorderen.Comunicação
 
             if (myResponse != null)
             {
-                ((IDisposable)myResponse).Dispose();
+                myResponse.Dispose();
                 myResponse.Close();
                 if (stream != null)
                     stream.Close();
@@ -624,7 +621,7 @@ namespace dorderen.Comunicação
                         }
 
                         //mykey instanciado na form internetWin
-                        Comunicação.TRijndael myrij = new Comunicação.TRijndael(GUI.InternetWin.mykey);
+                        TRijndael myrij = new TRijndael(GUI.InternetWin.mykey);
                         myrij.AESDecode(ref key);
                         senha = System.Text.Encoding.ASCII.GetString(key);
                     }

@@ -48,7 +48,7 @@ namespace dorderen.Comunicação
                 if (StatusSite)
                 {
                     myResponse.Close();
-                    ((IDisposable)myResponse).Dispose();
+                    myResponse.Dispose();
                 }
             }
         }

@@ -1,4 +1,3 @@
-using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
 using dorderen.GUI;
@@ -44,7 +43,6 @@ namespace dorderen.GUI
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "EVVEREX Plugin";
             this.ResumeLayout(false);
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(Configuracao));
             this.SuspendLayout(); 
             this.Icon = Properties.Resources.plugin_on;
             this.PerformLayout();

@@ -9,7 +9,7 @@ namespace dorderen.GUI
         {
             InitializeComponent();
             versao = v;
-            lbl_versao.Text = "Versão "+versao.ToString();
+            lbl_versao.Text = "Versão "+versao;
         }
 
         private void button1_Click(object sender, EventArgs e)

@@ -218,8 +218,8 @@ namespace dorderen.GUI
                         tb.Columns.Add(col);
                 tb.Rows.Add(tb.NewRow());
             }
-			tb.Rows[0]["servidor"]	= this.txt_ipServidor.Text.ToString();
-			tb.Rows[0]["porta_tcp"]	= this.txt_tcp.Text.ToString();
+			tb.Rows[0]["servidor"]	= this.txt_ipServidor.Text;
+			tb.Rows[0]["porta_tcp"]	= this.txt_tcp.Text;
 
             byte[] key = new byte[16];
             for (i = 0; i < txt_senha.Text.Length; i++)
@@ -236,7 +236,7 @@ namespace dorderen.GUI
                 strKey = strKey + Convert.ToString(key[i], 16);
             }
 
-			tb.Rows[0]["senha"]		= strKey.ToString();
+			tb.Rows[0]["senha"]		= strKey;
             try
             {
                 ds.WriteXml( Path.GetDirectoryName(Application.ExecutablePath) + "\\configuracao.xml");

@@ -150,12 +150,12 @@ namespace dorderen.GUI
             string dir = "";
             string[] path = newLog.Split('\\');
             
-            int cont = (int)path.GetLength(0);
+            int cont = path.GetLength(0);
 
             for (int i = 0; i < (cont-1); i++)
             {
-                dir = dir.ToString() + path[i].ToString();
-                dir = dir.ToString() + "\\";
+                dir = dir + path[i];
+                dir = dir + "\\";
             }
             DirectoryInfo Verificadir = new DirectoryInfo(dir == "" ? "." : dir);
             if (!Verificadir.Exists)

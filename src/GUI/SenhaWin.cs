@@ -163,9 +163,9 @@ namespace dorderen.GUI
 
                 if (reader.NodeType == XmlNodeType.Text)
                 {
-                    if (this.tag.ToString() == "senha")
+                    if (this.tag == "senha")
                     {
-                        senha = reader.Value.ToString();
+                        senha = reader.Value;
                         byte[] key = new byte[16];
                         for (int i = 0; i < 16; i++)
                         {
@@ -174,8 +174,7 @@ namespace dorderen.GUI
                         TRijndael myRijndael = new TRijndael(mykey);
                         myRijndael.AESDecode(ref key);
                         senha = Encoding.ASCII.GetString(key);
-                        string a = (string)senha;
-                        senha=(a.TrimEnd('\0'));
+                        senha = senha.TrimEnd('\0');
                     }
                 }
             }
@@ -215,7 +214,7 @@ namespace dorderen.GUI
                 if (dt.Rows.Count == 0)
                 {
                     string[] itens = new string[dt.Columns.Count];
-                    for (int i = 0; i < itens.Length; i++) itens[i] = ("");
+                    for (int i = 0; i < itens.Length; i++) itens[i] = "";
                     dt.Rows.Add(itens);
                 }
 

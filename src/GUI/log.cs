@@ -29,15 +29,15 @@ namespace dorderen.GUI
             {
                 string arqlog = "";
                 string data_hora = System.DateTime.Now.Day.ToString().PadLeft(2, '0') + "-" + System.DateTime.Now.Month.ToString().PadLeft(2, '0') + "-" + System.DateTime.Now.Year.ToString().PadLeft(2, '0') + " " +System.DateTime.Now.Hour.ToString().PadLeft(2, '0') + ":" + System.DateTime.Now.Minute.ToString().PadLeft(2, '0') + ":" + System.DateTime.Now.Second.ToString().PadLeft(2, '0');
-                string data_hora_log = data_hora.ToString() + " " + msgm.ToString();
+                string data_hora_log = data_hora + " " + msgm;
                 string[] path_log = Log.Split('.');
                 string data = System.DateTime.Now.Day.ToString().PadLeft(2, '0') + "-" + System.DateTime.Now.Month.ToString().PadLeft(2, '0') + "-" + System.DateTime.Now.Year.ToString().PadLeft(2, '0');
-                arqlog = String.Join(".", path_log, 0, Math.Max(path_log.Length - 1, 1)) + "_" + data.ToString() + ".txt";
+                arqlog = String.Join(".", path_log, 0, Math.Max(path_log.Length - 1, 1)) + "_" + data + ".txt";
                 if (dtg != null)
                 {
                     try
                     {
-                        using (StreamWriter sw = new StreamWriter(arqlog.ToString(), true))
+                        using (StreamWriter sw = new StreamWriter(arqlog, true))
                         {
                             // registra log em arquivo.
                             sw.WriteLine(data_hora_log);
@@ -50,7 +50,7 @@ namespace dorderen.GUI
                         {
                             cor = Color.DarkGoldenrod;
                         }
-                        dt.Rows.Add(data_hora.ToString(), msgm.ToString());
+                        dt.Rows.Add(data_hora, msgm);
                         dtg.DataSource = dt;
                         dtg.Columns[1].FillWeight = 250;
                         n = dtg.Rows.Count;
