@@ -111,35 +111,21 @@ namespace dorderen.Comunicação
         {
             get
             {
-                Object olock = stopLock;
-                Boolean r = false;
-                Monitor.Enter(olock);
-                try
-                {
-                    r = stopped;
-                }
-                finally
-                {
-                    Monitor.Exit(olock);
-                }
-                return r;
+                lock (stopLock)
+                    return stopped;
             }
         }
 
         public void ThreadStop()
         {
-            Object olock = stopLock;
-            Monitor.Enter(olock);
-            stopping = true;
-            Monitor.Exit(olock);
+            lock (stopLock)
+                stopping = true;
         }
 
         private void SetStopped()
         {
-            Object olock = stopLock;
-            Monitor.Enter(olock);
-            stopped = true;
-            Monitor.Exit(olock);
+            lock (stopLock)
+                stopped = true;
         }
         /////////////////////////////////////////////////////////////////
         #endregion
