@@ -89,11 +89,11 @@ namespace dorderen.GUI
                 this.txt_paginaReceiver.Text = tb.Rows[0]["paginaReceiver"].ToString();
                 this.num_tempo.Value = Convert.ToDecimal(tb.Rows[0]["tempo"].ToString());
                 string s = tb.Rows[0]["senhaPlugin"].ToString();
-                byte[] nJr = new byte[16];
+                byte[] key = new byte[16];
                 for (int i = 0; i < 16; i++)
-                    nJr[i] = Convert.ToByte(s.Substring(i * 2, 2), 16);
-                new TRijndael(HttpRequisicao.mykey).AESDecode(ref nJr);
-                this.txt_senhaPlugin.Text = Encoding.ASCII.GetString(nJr).TrimEnd('\0');
+                    key[i] = Convert.ToByte(s.Substring(i * 2, 2), 16);
+                new TRijndael(HttpRequisicao.mykey).AESDecode(ref key);
+                this.txt_senhaPlugin.Text = Encoding.ASCII.GetString(key).TrimEnd('\0');
             }
         }
 
@@ -147,10 +147,10 @@ namespace dorderen.GUI
             tb.Rows[0]["pagina"] = txt_pagina.Text;
             tb.Rows[0]["paginaReceiver"] = txt_paginaReceiver.Text;
             tb.Rows[0]["tempo"] = num_tempo.Value.ToString();
-            byte[] nJ = new byte[16];
-            Encoding.ASCII.GetBytes(txt_senhaPlugin.Text).CopyTo(nJ, 0);
-            new TRijndael(HttpRequisicao.mykey).AESEncode(ref nJ);
-            tb.Rows[0]["senhaPlugin"] = BitConverter.ToString(nJ).Replace("-", "");
+            byte[] key = new byte[16];
+            Encoding.ASCII.GetBytes(txt_senhaPlugin.Text).CopyTo(key, 0);
+            new TRijndael(HttpRequisicao.mykey).AESEncode(ref key);
+            tb.Rows[0]["senhaPlugin"] = BitConverter.ToString(key).Replace("-", "");
 
             try
             {
